@@ -14,7 +14,7 @@ namespace TabsStudioNavigator {
       checkBoxCycleTab.IsChecked = options.cycleTab;
     }
 
-    private void button1_Click(object sender, RoutedEventArgs e) {
+    private void buttonOK_Click(object sender, RoutedEventArgs e) {
       options.cycleTab = checkBoxCycleTab.IsChecked.Value;
       DialogResult = true;
     }
