@@ -314,8 +314,7 @@ namespace TabsStudioNavigator {
       groups.Sort((lhsg, rhsg) => {
         var lhs = lhsg.GetPosition();
         var rhs = rhsg.GetPosition();
-        int c;
-        c = lhs.X.CompareTo(rhs.X);
+        int c = lhs.X.CompareTo(rhs.X);
         if (c != 0) {
           return c;
         }
@@ -354,16 +353,14 @@ namespace TabsStudioNavigator {
     public Tab GetSelectedTab() {
       foreach (TabsStudioExt.Tab tab in tabs.TabList) {
         if (tab.IsTabSelected) {
-          Tab tabPtr = new Tab(tab, useActivateTabFocusWorkaround);
-          return tabPtr;
+          return new Tab(tab, useActivateTabFocusWorkaround);
         }
       }
       return null;
     }
 
     public System.Windows.Point GetPosition() {
-      System.Windows.Point point = tabs.TabPanel2.PointToScreen(new System.Windows.Point(0, 0));
-      return point;
+      return tabs.TabPanel2.PointToScreen(new System.Windows.Point(0, 0));
     }
 
     public bool IsEqual(Group item) {
@@ -383,8 +380,7 @@ namespace TabsStudioNavigator {
     public Extension GetActiveExtension() {
       foreach (TabsStudioExt.TabExtension tabExt in tab.TabExtensions) {
         if (tabExt.IsExtensionActive) {
-          Extension extPtr = new Extension(tabExt);
-          return extPtr;
+          return new Extension(tabExt);
         }
       }
       return null;
@@ -413,8 +409,7 @@ namespace TabsStudioNavigator {
       }
       List<System.Windows.Controls.Label> labels = GetExtensionLabels();
       System.Windows.Controls.Label label = labels[(int)i];
-      Extension extPtr = FindExtension(label);
-      return extPtr;
+      return FindExtension(label);
     }
 
     public bool IsEqual(System.Windows.Controls.TabItem item) {
